@@ -1,0 +1,23 @@
+using Newtonsoft.Json;
+using SparkApp.DataModels;
+using SparkApp.NewUI;
+
+namespace SparkApp.Modules
+{
+    public class LogControl
+    {
+        bool CrashOnLogFail { get; set; }
+
+        /// <summary>
+        /// The flag is the inverse of the argument, so passing true leaves CrashOnLogFail false.
+        /// </summary>
+        public LogControl(bool handleNoInternet)
+        {
+            CrashOnLogFail = !handleNoInternet; 
+        }
+
+        public void Log(string message, string eventtype)
+        {
+        }
+    }
+}
