@@ -1,4 +1,3 @@
-using FFImageLoading;
 using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;

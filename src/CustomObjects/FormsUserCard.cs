@@ -5,7 +5,6 @@ using SparkApp.DataModels;
 using SparkApp.Modules;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace SparkApp.CustomObjects
 {

@@ -21,7 +21,7 @@ namespace SparkApp.CustomObjects
         private Label valuetext;
         
 
-        public SettingsItem(string TopText, string Value, string CustomName, bool isCustomMedia, bool isNFCorQR)
+        public SettingsItem(string TopText, string Value, string CustomName, bool isCustomMedia, bool isNFCorQR = false)
         {
 
             this.HasShadow = false;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using SparkApp.DataModels;
-using SparkApp.NewUI;
 
 namespace SparkApp.Modules
 {

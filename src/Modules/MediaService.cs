@@ -1,9 +1,7 @@
 using Android.Content;
-using Android.Database;
 using Android.Provider;
 using SparkApp.DataModels;
 using SparkApp.Droid.UIImplimentation;
-using SparkApp.NewUI;
 using Xamarin.Forms;
 
 namespace SparkApp.Modules

@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using RestSharp;
 using SparkApp.DataModels;
-using SparkApp.NewUI;
-using SparkApp.NewUI.PopUps;
 using System.Threading.Tasks;
 
 namespace SparkApp.Modules

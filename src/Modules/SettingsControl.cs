@@ -1,4 +1,3 @@
-using Shared.NewUI;
 using Xamarin.Essentials;
 
 namespace SparkApp.Modules

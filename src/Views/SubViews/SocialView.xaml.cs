@@ -1,7 +1,6 @@
 using Xamarin.Essentials;
 using SparkApp.CustomObjects;
 using SparkApp.DataModels;
-using SparkApp.Service;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
