@@ -102,7 +102,20 @@ namespace SparkApp
         }
         public async void DeleteAccount(object sender, EventArgs args)
         {
-            await Application.Current.MainPage.DisplayAlert("Spark - Delete account", "Are you sure that you want to delete your account? (this cannot be undone)", "Yes", "No");
+            if (await Application.Current.MainPage.DisplayAlert("Spark - Delete account", "Are you sure that you want to delete your account? (this cannot be undone)", "Yes", "No"))
+            {
+                var responseString = Modules.RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>((await Modules.RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Account/DeleteAccount", "", Modules.UserControl.UserGuid)).Content);
+
+                if (responseString.Response == "Success")
+                {
+                    // Gone on the server, so the stored login goes too, as on Logout.
+                    ImageButton_Clicked(sender, args);
+                }
+                else
+                {
+                    ToastMessage.Show("Your account has not been deleted");
+                }
+            }
         }
 
         // Image upload.

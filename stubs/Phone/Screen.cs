@@ -115,6 +115,11 @@ namespace Phone
             return matches[n - 1];
         }
 
+        internal static bool Has(string target)
+        {
+            return Top != null && Visible(Top).Any(e => Matches(e, target));
+        }
+
         private static bool Matches(Element element, string target)
         {
             return element.StyleId == target
@@ -156,7 +161,7 @@ namespace Phone
         {
             var text = new StringBuilder();
             var chain = Chain();
-            text.AppendLine("== " + string.Join(" > ", chain.Where(p => !(p is NavigationPage)).Select(p => p.GetType().Name)) + " ==");
+            text.AppendLine("== " + string.Join(" > ", chain.Where(p => !(p is NavigationPage)).Select(p => string.IsNullOrEmpty(p.StyleId) ? p.GetType().Name : p.StyleId)) + " ==");
             if (chain.Count > 0)
             {
                 RenderPage(chain[chain.Count - 1], text);
@@ -211,7 +216,7 @@ namespace Phone
                 case Button button:
                     return "button" + name + ": " + button.Text;
                 case ImageButton imageButton:
-                    return "imagebutton" + name + ": " + SourceName(imageButton);
+                    return "imagebutton" + name + ": " + (imageButton.Source is StreamImageSource ? Save(imageButton.Source) : SourceName(imageButton));
                 case Image image:
                     var source = image.Source is StreamImageSource ? Save(image.Source) : SourceName(image);
                     return source == null && name == "" ? null : "image" + name + ": " + source;

@@ -142,7 +142,7 @@ namespace Phone
                 switch (command)
                 {
                     case "tap":
-                        Tap(Target(rest, out int n), n);
+                        Tap(Target(rest));
                         break;
                     case "type":
                         var entry = (Entry)Screen.Find(Word(rest, 0), 1, e => e is Entry);
@@ -202,15 +202,14 @@ namespace Phone
             activity.NewIntent(intent);
         }
 
-        private static void Tap(string target, int n)
+        private static void Tap(Element element)
         {
-            var element = Screen.Find(target, n);
             if (element is IButtonController button)
             {
                 button.SendClicked();
                 return;
             }
-            var view = Screen.TapTarget(element) ?? throw new PhoneException("nothing happens when '" + target + "' is tapped");
+            var view = Screen.TapTarget(element) ?? throw new PhoneException("nothing happens when that is tapped");
             foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
             {
                 gesture.SendTapped(view);
@@ -230,8 +229,7 @@ namespace Phone
                 }
                 return;
             }
-            var target = Target(rest, out int n);
-            for (Element e = Screen.Find(target, n); e != null; e = e.Parent)
+            for (Element e = Target(rest); e != null; e = e.Parent)
             {
                 var gesture = (e as View)?.GestureRecognizers.OfType<SwipeGestureRecognizer>().FirstOrDefault(g => g.Direction.HasFlag(direction));
                 if (gesture != null)
@@ -240,21 +238,21 @@ namespace Phone
                     return;
                 }
             }
-            throw new PhoneException("'" + target + "' does not move");
+            throw new PhoneException("that does not move");
         }
 
         /// <summary>
-        /// The words naming a target, with an optional last number picking the Nth match.
+        /// The words naming a target, with an optional last number picking the Nth match (unless
+        /// the number belongs to the name, as in "NFC-tag #1: 01").
         /// </summary>
-        private static string Target(List<string> words, out int n)
+        private static Element Target(List<string> words)
         {
-            n = 1;
-            if (words.Count > 1 && int.TryParse(words[words.Count - 1], out int number))
+            var target = string.Join(" ", words.Count > 0 ? words : throw new PhoneException("which one?"));
+            if (words.Count > 1 && int.TryParse(words[words.Count - 1], out int n) && !Screen.Has(target))
             {
-                n = number;
-                words = words.Take(words.Count - 1).ToList();
+                return Screen.Find(string.Join(" ", words.Take(words.Count - 1)), n);
             }
-            return string.Join(" ", words.Count > 0 ? words : throw new PhoneException("which one?"));
+            return Screen.Find(target, 1);
         }
 
         private static string Word(List<string> words, int index)
