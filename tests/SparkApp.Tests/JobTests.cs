@@ -210,10 +210,7 @@ namespace SparkApp.Tests
                 var run = world.Run("a", World.Login("alice1") + "tap friendsicon.png\n");
                 Assert.Contains("label: Your Friend List is empty", run.After("tap friendsicon.png"));
 
-                var spark = new SparkServer.Spark { From = bob.Guid, To = alice.Guid, Location = "Utrecht" };
-                spark.AcceptedBy.Add(alice.Guid);
-                spark.AcceptedBy.Add(bob.Guid);
-                world.Backend.Sparks.Add(spark);
+                world.Befriend(bob, alice);
                 var picture = world.Url + "/account/profilepicture/" + bob.Guid;
                 run = world.Run("a", $"tap friendsicon.png\npull\ntap Bob B\nback\nswipe right Utrecht\nback\ntap {picture}\n");
 
@@ -232,10 +229,7 @@ namespace SparkApp.Tests
                 var alice = world.AddUser("alice1", "Alice A");
                 var bob = world.AddUser("bobby1", "Bob B");
                 bob.Socials = new SparkServer.Socials { InstagramHandle = "bobig", Custom1 = "GitHub", Custom1User = "bobgh" };
-                var spark = new SparkServer.Spark { From = bob.Guid, To = alice.Guid, Location = "Utrecht" };
-                spark.AcceptedBy.Add(alice.Guid);
-                spark.AcceptedBy.Add(bob.Guid);
-                world.Backend.Sparks.Add(spark);
+                world.Befriend(bob, alice);
 
                 var run = world.Run("a", World.Login("alice1") + "tap friendsicon.png\ntap Bob B\ntap bobig\ntap bobgh\n");
 

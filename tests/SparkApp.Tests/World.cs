@@ -71,6 +71,17 @@ namespace SparkApp.Tests
             return user;
         }
 
+        /// <summary>
+        /// A spark both have accepted.
+        /// </summary>
+        public void Befriend(User one, User other)
+        {
+            var spark = new Spark { From = one.Guid, To = other.Guid, Location = "Utrecht" };
+            spark.AcceptedBy.Add(one.Guid);
+            spark.AcceptedBy.Add(other.Guid);
+            Backend.Sparks.Add(spark);
+        }
+
         public static string Login(string userName)
         {
             return $"type tbUsername {userName}\ntype tbPassword {Password}\ntap Login\n";
