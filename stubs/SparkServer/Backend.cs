@@ -178,7 +178,7 @@ namespace SparkServer
                 lock (this)
                 {
                     var user = Signed(request);
-                    var reply = user == null && !open ? Say("Unknown user", "Sign in first") : handle(body, user, request);
+                    var reply = user == null && !open ? Say("Unknown user") : handle(body, user, request);
                     Console.WriteLine($"POST {path} by {user?.UserName ?? "nobody"}: {reply.Response}");
                     return reply;
                 }
