@@ -186,7 +186,7 @@ namespace Phone
 
         public void QuitApplication()
         {
-            Handset.Current.Print("app closed");
+            (global::Android.App.Application.Context as global::Android.App.Activity)?.Finish();
         }
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)

@@ -18,7 +18,7 @@ namespace Phone
 {
     public static class TextPhone
     {
-        public const string Usage = "options: --server URL (the back end) --data FOLDER (this phone's storage) --nfc on|off|absent";
+        private const string Usage = "options: --server URL (the back end) --data FOLDER (this phone's storage) --nfc on|off|absent";
 
         /// <summary>
         /// Runs the app until the input ends, `quit`, the app closes or crashes; returns the exit code.
