@@ -145,7 +145,7 @@ namespace Phone
                         Tap(Target(rest));
                         break;
                     case "type":
-                        var entry = (Entry)Screen.Find(Word(rest, 0), 1, e => e is Entry);
+                        var entry = (Entry)Target(Word(rest, 0).Split(' ').ToList(), e => e is Entry);
                         Screen.Focused = entry;
                         entry.Text = string.Join(" ", rest.Skip(1));
                         break;
@@ -242,17 +242,17 @@ namespace Phone
         }
 
         /// <summary>
-        /// The words naming a target, with an optional last number picking the Nth match (unless
-        /// the number belongs to the name, as in "NFC-tag #1: 01").
+        /// The words naming a target (of that kind, if given), with an optional last number picking
+        /// the Nth match (unless the number belongs to the name, as in "NFC-tag #1: 01").
         /// </summary>
-        private static Element Target(List<string> words)
+        private static Element Target(List<string> words, Func<Element, bool> kind = null)
         {
             var target = string.Join(" ", words.Count > 0 ? words : throw new PhoneException("which one?"));
             if (words.Count > 1 && int.TryParse(words[words.Count - 1], out int n) && !Screen.Has(target))
             {
-                return Screen.Find(string.Join(" ", words.Take(words.Count - 1)), n);
+                return Screen.Find(string.Join(" ", words.Take(words.Count - 1)), n, kind);
             }
-            return Screen.Find(target, 1);
+            return Screen.Find(target, 1, kind);
         }
 
         private static string Word(List<string> words, int index)

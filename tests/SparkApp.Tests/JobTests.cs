@@ -65,7 +65,8 @@ namespace SparkApp.Tests
             using (var world = new World())
             {
                 var run = world.Run("a", "tap Or sign up\ntype tbFullName Carol C\ntype tbEmail carol@example.org\ntype tbUsername carol1\ntype tbPassword Secret1\n"
-                    + "tap Sign Up\ntype Instagram carolig\ntap AddMedia.svg\ntap AddMedia.svg\ntype \"#1 Platform name\" GitHub\ntype Username carolgh\ntap Sign Up\n");
+                    + "tap Sign Up\ntype Instagram carolig\ntap AddMedia.svg\ntap AddMedia.svg\ntype \"#1 Platform name\" GitHub\ntype \"Username 1\" carolgh\n"
+                    + "type \"#2 Platform name\" Mastodon\ntype \"Username 2\" carol@masto\ntype \"#3 Platform name\" Codeberg\ntype \"Username 3\" carolcb\ntap Sign Up\n");
 
                 Assert.DoesNotContain("AddMedia.svg", run.After("tap AddMedia.svg", 2));
                 Assert.Contains("== TutorialPage > tutorial1 ==", run.After("tap Sign Up", 2));
@@ -73,6 +74,8 @@ namespace SparkApp.Tests
                 Assert.Equal("carolig", socials.InstagramHandle);
                 Assert.Equal("GitHub", socials.Custom1);
                 Assert.Equal("carolgh", socials.Custom1User);
+                Assert.Equal(("Mastodon", "carol@masto"), (socials.Custom2, socials.Custom2User));
+                Assert.Equal(("Codeberg", "carolcb"), (socials.Custom3, socials.Custom3User));
             }
         }
 
