@@ -166,12 +166,13 @@ namespace SparkServer
 
         /// <summary>
         /// Maps a JSON call: the body read as T (none where the app sends ""), the signed-in user
-        /// from USER_KEY (a call with no user, where one is needed, is refused). Calls run one at a
-        /// time.
+        /// from USER_KEY (a call with no user, where one is needed, is refused; the three lookups need
+        /// none). Calls run one at a time.
         /// </summary>
         private void Post<T>(WebApplication app, string path, Func<T, User, HttpRequest, Reply> handle)
         {
-            var open = path == "Account/ValidateCredentials" || path == "Account/CreateUser" || path == "Log/AddLog";
+            var open = path == "Account/ValidateCredentials" || path == "Account/CreateUser" || path == "Log/AddLog"
+                || path == "Spark/CheckTag" || path == "Spark/CheckQR" || path == "Spark/CheckDirect";
             app.MapPost("/" + path, async (HttpRequest request) =>
             {
                 var body = typeof(T) == typeof(object) ? default : await request.ReadFromJsonAsync<T>();
