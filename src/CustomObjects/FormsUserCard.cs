@@ -127,8 +127,8 @@ namespace SparkApp.CustomObjects
             var dialogresult = await Application.Current.MainPage.DisplayAlert("Confirm Spark", "Do you want to confirm your friendship with "+ _currentUser.FullName + "?", "Accept", "Cancel");
             if (dialogresult == true)
             {
-                // This task is not awaited, so an exception thrown in it, including a network
-                // failure, is never seen by this handler.
+                // This task is not awaited, so a failed or unreadable reply is caught inside it and
+                // shown as a refused confirmation.
                 Task.Run(() =>
                 {
                     //Send the confirmation to the server on a different thread
@@ -137,14 +137,22 @@ namespace SparkApp.CustomObjects
                     // user and the target user.
                     RemoveSparkModel.CurrentUserGuid = UserControl.UserGuid;
                     RemoveSparkModel.TargetUserGuid = _currentUser.UserGuid;
-                    var webRequest =
-                        RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(RestHelper.Post(
-                            GlobalProjectSettings.BaseURL, "Spark/ConfirmSpark",
-                            JsonConvert.SerializeObject(RemoveSparkModel),
-                            UserControl.UserGuid).Content);
-                    // Only the exact string "Success" counts as success. Any other response is
-                    // shown as a failure.
-                    if (webRequest.Response == "Success")
+                    CustomWebRequestObject<string> webRequest = null;
+                    try
+                    {
+                        webRequest =
+                            RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(RestHelper.Post(
+                                GlobalProjectSettings.BaseURL, "Spark/ConfirmSpark",
+                                JsonConvert.SerializeObject(RemoveSparkModel),
+                                UserControl.UserGuid).Content);
+                    }
+                    catch (Exception)
+                    {
+                        // An unreadable reply is shown below as a failure.
+                    }
+                    // Only the exact string "Success" counts as success. Any other response, or
+                    // none, is shown as a failure.
+                    if (webRequest?.Response == "Success")
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -180,12 +188,20 @@ namespace SparkApp.CustomObjects
                     var RemoveSparkModel = new RemoveSparkDataModel();
                     RemoveSparkModel.CurrentUserGuid = UserControl.UserGuid;
                     RemoveSparkModel.TargetUserGuid = _currentUser.UserGuid;
-                    var webRequest =
-                        RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(RestHelper.Post(
-                            GlobalProjectSettings.BaseURL, "Spark/RemoveSpark",
-                            JsonConvert.SerializeObject(RemoveSparkModel),
-                            UserControl.UserGuid).Content);
-                    if (webRequest.Response == "Success")
+                    CustomWebRequestObject<string> webRequest = null;
+                    try
+                    {
+                        webRequest =
+                            RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(RestHelper.Post(
+                                GlobalProjectSettings.BaseURL, "Spark/RemoveSpark",
+                                JsonConvert.SerializeObject(RemoveSparkModel),
+                                UserControl.UserGuid).Content);
+                    }
+                    catch (Exception)
+                    {
+                        // An unreadable reply is shown below as a failure.
+                    }
+                    if (webRequest?.Response == "Success")
                     {
                         Device.BeginInvokeOnMainThread(() =>
                             {   Application.Current.MainPage.DisplayAlert("Spark", "Friend " + _currentUser.FullName + " has been removed.", "OK");

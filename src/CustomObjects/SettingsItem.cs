@@ -54,7 +54,7 @@ namespace SparkApp.CustomObjects
                         };
                         
                         var request = RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>((await RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/DelTag", JsonConvert.SerializeObject(tagModel), UserControl.UserGuid)).Content);
-                        if (request.Response == "Success")
+                        if (request?.Response == "Success")
                         {
 						    ToastMessage.Show("Tag successfully removed");
 						    NFCInfoModel model = null;
@@ -81,7 +81,7 @@ namespace SparkApp.CustomObjects
 							ToastMessage.Show("There was a problem removing the tag, please try again");
 							// The server's Object field is logged so the failure can be traced.
 							var log = new LogControl(true);
-							log.Log(request.Object, "Delete tag from user");
+							log.Log(request?.Object, "Delete tag from user");
 						}
                     }
                 };

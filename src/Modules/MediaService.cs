@@ -46,9 +46,12 @@ namespace SparkApp.Modules
             // The cast truncates, so a very thin image can end up with a zero dimension.
             Android.Graphics.Bitmap scaledBitmap = Android.Graphics.Bitmap.CreateScaledBitmap(bitmapImage, (int)dividedWidth, (int)dividedHeight, true);
 
-            // The source bitmap is released once the scaled copy exists, so it is not touched
-            // again after this.
-            bitmapImage.Recycle();
+            // CreateScaledBitmap hands back the source itself when the size is unchanged, so the
+            // source is released only when the scaled bitmap is a copy.
+            if (scaledBitmap != bitmapImage)
+            {
+                bitmapImage.Recycle();
+            }
 
             using (var stream = new System.IO.MemoryStream())
             {

@@ -65,8 +65,8 @@ namespace SparkApp.Modules
         }
 
         /// <summary>
-        /// There is no await here, so the request runs synchronously and the returned task is
-        /// already complete.
+        /// The request runs on a worker thread, so an awaiting caller on the UI thread is not
+        /// blocked while it waits for the reply.
         /// </summary>
         public static async Task<IRestResponse> PostAsync(string baseUrl, string resourceUrl, string json)
         {
@@ -78,11 +78,11 @@ namespace SparkApp.Modules
             request.AddParameter("application/json", json, ParameterType.RequestBody);
             request.RequestFormat = DataFormat.Json;
 
-            return client.Execute(request);
+            return await Task.Run(() => client.Execute(request));
         }
 
         /// <summary>
-        /// Runs synchronously like the overload above, but also sends the user key header.
+        /// Runs on a worker thread like the overload above, but also sends the user key header.
         /// </summary>
         public static async Task<IRestResponse> PostAsync(string baseUrl, string resourceUrl, string json, string UserKey)
         {
@@ -95,7 +95,7 @@ namespace SparkApp.Modules
             request.AddParameter("application/json", json, ParameterType.RequestBody);
             request.RequestFormat = DataFormat.Json;
 
-            return client.Execute(request);
+            return await Task.Run(() => client.Execute(request));
         }
 
 
@@ -105,12 +105,12 @@ namespace SparkApp.Modules
         }
 
         /// <summary>
-        /// A reply starting with '&lt;' is taken as an HTML error page. It shows a toast and
-        /// returns default(T) instead of parsing. An empty string throws here.
+        /// An empty reply (the request failed or timed out) or one starting with '&lt;' (an HTML
+        /// error page) shows a toast and returns default(T) instead of parsing.
         /// </summary>
         public static T ConvertJsonToObject<T>(string json)
         {
-            if (json[0] == '<')
+            if (string.IsNullOrEmpty(json) || json[0] == '<')
             {
                 ToastMessage.Show("Server error");
                 return default(T);

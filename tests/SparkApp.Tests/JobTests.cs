@@ -292,6 +292,7 @@ namespace SparkApp.Tests
             {
                 var portrait = new MediaService().ResizeImage(File.ReadAllBytes(world.Picture("p.png", 300, 600)), 100, 100);
                 var landscape = new MediaService().ResizeImage(File.ReadAllBytes(world.Picture("l.png", 400, 100)), 100, 100);
+                var unchanged = new MediaService().ResizeImage(File.ReadAllBytes(world.Picture("u.png", 100, 50)), 100, 100);
 
                 using (var bitmap = SKBitmap.Decode(portrait))
                 {
@@ -300,6 +301,10 @@ namespace SparkApp.Tests
                 using (var bitmap = SKBitmap.Decode(landscape))
                 {
                     Assert.Equal((100, 25), (bitmap.Width, bitmap.Height));
+                }
+                using (var bitmap = SKBitmap.Decode(unchanged))
+                {
+                    Assert.Equal((100, 50), (bitmap.Width, bitmap.Height));
                 }
                 Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, portrait.Take(4));
             }

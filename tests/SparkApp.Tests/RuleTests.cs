@@ -32,6 +32,7 @@ namespace SparkApp.Tests
                 var down = world.Run("b", World.Login("alice1"), server: nobody).After("tap Login");
                 Assert.Contains("label lblError: Server error", down);
                 Assert.Contains("alert: Spark: Error occured:", down);
+                Assert.Contains("toast: Server error", down);
             }
         }
 

@@ -143,8 +143,16 @@ namespace SparkApp.Views.SubViews
                 // Runs off the UI thread so the blocking Post does not freeze the page; the
                 // handler returns before the request finishes, so the button can be tapped again
                 // and send a second request.
-                var response = RestHelper.ConvertJsonToObject<CustomWebRequestObject<bool>>(RestHelper.Post(GlobalProjectSettings.BaseURL, "Account/UpdateSocialMedia", JsonConvert.SerializeObject(model), UserControl.UserGuid).Content);
-                if (response.Object) //Request worked
+                var saved = false;
+                try
+                {
+                    saved = RestHelper.ConvertJsonToObject<CustomWebRequestObject<bool>>(RestHelper.Post(GlobalProjectSettings.BaseURL, "Account/UpdateSocialMedia", JsonConvert.SerializeObject(model), UserControl.UserGuid).Content).Object;
+                }
+                catch (Exception)
+                {
+                    // A failed or unreadable reply counts as a refused save below.
+                }
+                if (saved) //Request worked
                 {
                     // Navigation and toasts must run on the main thread, so results from the
                     // background task are marshalled back here.

@@ -71,7 +71,7 @@ namespace SparkApp.Views.SubViews
             }
             catch (Exception e)
             {
-
+                ToastMessage.Show("Error occured: " + e.Message);
             }
         }
 

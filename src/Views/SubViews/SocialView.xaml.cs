@@ -32,14 +32,14 @@ namespace SparkApp.Views.SubViews
             {
                 cardBox.Children.Add(new ShadowBox(new MediaCard("Facebook", Facebookusername, "NewFacebookIcon.png")));
             }
-            if (Twitterusername!=null)
-            {
-                cardBox.Children.Add(new ShadowBox(new MediaCard("Instagram", Twitterusername, "InstagramIcon.png")));
-            }
-
             if (Instagramusername!=null)
             {
-                cardBox.Children.Add(new ShadowBox(new MediaCard("Twitter", Instagramusername, "NewTwitterIcon.png")));
+                cardBox.Children.Add(new ShadowBox(new MediaCard("Instagram", Instagramusername, "InstagramIcon.png")));
+            }
+
+            if (Twitterusername!=null)
+            {
+                cardBox.Children.Add(new ShadowBox(new MediaCard("Twitter", Twitterusername, "NewTwitterIcon.png")));
             }
 
             if (Linkedinusername!=null)

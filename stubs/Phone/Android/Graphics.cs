@@ -20,6 +20,7 @@ namespace Android.Graphics
         }
 
         private SKBitmap _bitmap;
+        private bool _recycled;
 
         internal Bitmap(SKBitmap bitmap)
         {
@@ -46,8 +47,15 @@ namespace Android.Graphics
             return new Bitmap(new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Premul));
         }
 
+        /// <summary>
+        /// The source itself when the size is unchanged, as on Android.
+        /// </summary>
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
         {
+            if (dstWidth == src.Width && dstHeight == src.Height)
+            {
+                return src;
+            }
             var info = new SKImageInfo(dstWidth, dstHeight, SKColorType.Rgba8888, SKAlphaType.Premul);
             var sampling = filter ? new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.Linear) : SKSamplingOptions.Default;
             return new Bitmap(src._bitmap.Resize(info, sampling));
@@ -55,6 +63,10 @@ namespace Android.Graphics
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
+            if (_recycled)
+            {
+                throw new System.InvalidOperationException("Can't compress a recycled bitmap");
+            }
             var skFormat = format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg;
             return _bitmap.Encode(stream, skFormat, quality);
         }
@@ -82,6 +94,7 @@ namespace Android.Graphics
 
         public void Recycle()
         {
+            _recycled = true;
             _bitmap.Dispose();
         }
     }
