@@ -104,13 +104,13 @@ namespace SparkApp
                     {
                         if (apiResponse.ObjectList.Count > 0)
                         {
-                            // Friends is replaced only when the list is non-empty. An empty
-                            // success keeps whatever list was stored before.
                             UserControl.Friends = apiResponse.ObjectList;
                             UserControl.RetrieveAllFriends = false;
                         }
                         else
                         {
+                            // An empty list replaces the stored one too, so removed friends go.
+                            UserControl.Friends = apiResponse.ObjectList;
                             UserControl.RetrieveAllFriends = false;
                         }
                     }
@@ -151,6 +151,7 @@ namespace SparkApp
                         }
                         else
                         {
+                            UserControl.FriendsConfirmed = apiResponse.ObjectList;
                             UserControl.RetrieveAllConfirmedFriends = false;
                         }
                     }

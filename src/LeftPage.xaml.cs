@@ -23,9 +23,9 @@ namespace SparkApp
             InitializeComponent();
             // The page is passed twice; the view model may use it in two roles.
             BindingContext = new LeftPageViewModel(this, this);
-            // UpdateFriendsEvent is static, so each new LeftPage adds a handler that is never
-            // removed, and every instance refetches when UpdateFriends is called.
-            UpdateFriendsEvent += LeftPage_UpdateFriendsEvent;
+            // UpdateFriendsEvent is static, so it is set to this page alone: the newest LeftPage is
+            // the one on screen, and an older one is let go instead of refetching too.
+            UpdateFriendsEvent = LeftPage_UpdateFriendsEvent;
 
         }
 
@@ -84,8 +84,8 @@ namespace SparkApp
                     });
                     return;
                 }
-                // if the count of cardBox and friendList is different, remove all cards and re-add friends
-                if ((cardBox.Children.Count != UserControl.FriendsConfirmed.Count) || cardBox.Children.Count == 1)
+                // if the friendList is not the one the cards were built from, remove all cards and re-add friends
+                if ((shownFriends != UserControl.FriendsConfirmed) || cardBox.Children.Count == 1)
                 {
                     // Unreachable as written: the earlier check already returns when
                     // FriendsConfirmed is empty, so Count is never 0 here.
@@ -102,6 +102,7 @@ namespace SparkApp
                         return;
                     }
                     cardBox.Children.Clear();
+                    shownFriends = UserControl.FriendsConfirmed;
                     foreach (UserCardDataModel userCard in UserControl.FriendsConfirmed)
                     {
                         cardBox.Children.Add(new ShadowBox(new FormUserAcceptedCard(userCard)));
@@ -113,6 +114,8 @@ namespace SparkApp
         // when user add friend, invoke this event
         // will be fired after 2 seconds delay
         public static event UpdateFriendsHandler UpdateFriendsEvent;
+        // The friend list the cards were last built from.
+        private List<UserCardDataModel> shownFriends;
         public static void UpdateFriends()
         {
             // Throws if no LeftPage has been constructed yet, because the event has no subscribers

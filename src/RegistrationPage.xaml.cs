@@ -48,18 +48,20 @@ namespace SparkApp
                     PhotoSize = PhotoSize.Medium,
                     CompressionQuality = 50
                 });
+                // A cancelled pick returns null and keeps the earlier pick, if any.
+                if (file == null)
+                {
+                    return;
+                }
                 _currentPickedImage = file;
-                // The stream is opened once and captured by the lambda below, so the image source
-                // reads this same stream each time it asks for it.
-                var fileStream = _currentPickedImage.GetStream();
-
-                testImage.Source = ImageSource.FromStream(() => fileStream);
+                // Each time the image source asks for the picture it gets a fresh stream, so it
+                // can be read again.
+                testImage.Source = ImageSource.FromStream(() => file.GetStream());
                 testImage.Aspect = Aspect.AspectFill;
             }
             catch (Exception)
             {
-                // Any failure while picking lands here, including a cancelled pick, since the
-                // returned file is then used without a null check.
+                // Any failure while picking lands here.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // The alert goes through the application's main page rather than this page.
@@ -83,8 +85,8 @@ namespace SparkApp
             var hasUpperChar = new Regex(@"[A-Z]+");
             var hasMinimum8Chars = new Regex(@".{6,}");
 
-            // The password needs at least one digit and one uppercase letter; the length regex
-            // above is not applied.
+            // The password needs at least one digit and one uppercase letter; its length has a
+            // check of its own below.
             var isValidated = !string.IsNullOrEmpty(Password) && hasNumber.IsMatch(Password) && hasUpperChar.IsMatch(Password);
 
             var CreateAccount = true;
@@ -112,7 +114,7 @@ namespace SparkApp
                 CreateAccount = false;
             }
 
-            if (string.IsNullOrEmpty(Password))
+            if (string.IsNullOrEmpty(Password) || !hasMinimum8Chars.IsMatch(Password))
             {
                 errorString += "\n\rPlease enter a password longer than 6 characters";
                 CreateAccount = false;
@@ -136,6 +138,7 @@ namespace SparkApp
                     FullName = FullName
                 };
 
+                lblErrorMessage.Text = "";
                 ToastMessage.Show("Creating account please wait...");
 
                 // The web calls run off the UI thread, so every screen change after them is
@@ -143,9 +146,18 @@ namespace SparkApp
                 Task.Run(() =>
                 {
                     string JsonResponse = RestHelper.Post(GlobalProjectSettings.BaseURL, "Account/CreateUser", JsonConvert.SerializeObject(model)).Content;
-                    CustomWebRequestObject<string> response = RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(JsonResponse);
+                    CustomWebRequestObject<string> response = null;
+                    try
+                    {
+                        response = RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(JsonResponse);
+                    }
+                    catch (Exception)
+                    {
+                        // An unreadable reply is shown below as a failed sign-up.
+                    }
 
-                    if (response.Response == "Success")
+                    // No reply, or any other word, is a failed sign-up.
+                    if (response?.Response == "Success")
                     {
                         var UserGuid = response.Object;
 
@@ -166,9 +178,17 @@ namespace SparkApp
                             if (_currentPickedImage != null)
                             {
                                 // The upload needs the user guid returned by CreateUser, so it can
-                                // only run after the account exists and UserControl is filled.
-                                var uploadModel = RestHelper.ConvertJsonToObject<CustomWebRequestObject<bool>>(RestHelper.PostImage(GlobalProjectSettings.BaseURL, "Account/UploadProfilePicture", UserControl.UserGuid, _currentPickedImage.Path).Content);
-                                var uploadPicResult = uploadModel.Object;
+                                // only run after the account exists and UserControl is filled. The
+                                // account stands by then, so a failed upload does not stop the
+                                // sign-up; the picture can be set again in Settings.
+                                try
+                                {
+                                    var uploadModel = RestHelper.ConvertJsonToObject<CustomWebRequestObject<bool>>(RestHelper.PostImage(GlobalProjectSettings.BaseURL, "Account/UploadProfilePicture", UserControl.UserGuid, _currentPickedImage.Path).Content);
+                                    var uploadPicResult = uploadModel.Object;
+                                }
+                                catch (Exception)
+                                {
+                                }
                             }
 
 
@@ -191,8 +211,6 @@ namespace SparkApp
             }
             else
             {
-                // The label is only written on failure; a later successful attempt leaves the old
-                // errors shown.
                 lblErrorMessage.Text = errorString;
             }
         }

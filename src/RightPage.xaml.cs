@@ -3,6 +3,7 @@ using SparkApp.DataModels;
 using SparkApp.Modules;
 using SparkApp.ViewModels;
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -26,11 +27,13 @@ namespace SparkApp
             // The page is passed twice to the view model, so it holds two references to this same
             // instance.
             BindingContext = new RightPageViewModel(this, this);
-            // UpdateFriendsEvent is static, so every RightPage instance subscribes and each one
-            // stays referenced by the event after it is gone.
-            UpdateFriendsEvent += new UpdateFriendsHandler(RightPage_UpdateFriendsEvent);
+            // UpdateFriendsEvent is static, so it is set to this page alone: the newest RightPage
+            // is the one on screen, and an older one is let go instead of reloading too.
+            UpdateFriendsEvent = new UpdateFriendsHandler(RightPage_UpdateFriendsEvent);
         }
         public static event UpdateFriendsHandler UpdateFriendsEvent;
+        // The friend list the cards were last built from.
+        private List<UserCardDataModel> shownFriends;
         /// <summary>
         /// Raising the static event with no subscribers throws, so this needs at least one
         /// RightPage to have been constructed.
@@ -133,7 +136,7 @@ namespace SparkApp
                         VerticalOptions = LayoutOptions.CenterAndExpand
                     });
                 }
-                else if (cardLayout.Children.Count != UserControl.Friends.Count || cardLayout.Children.Count == 1)
+                else if (shownFriends != UserControl.Friends || cardLayout.Children.Count == 1)
                 {
                     // If no users are found and the cardLayout has never been updated, create the label
                     if (UserControl.Friends.Count == 0 && cardLayout.Children.Count == 1)
@@ -150,6 +153,7 @@ namespace SparkApp
                     }
                     // Removing all cards from the cardlayout, then repopulating them in the UserLists order
                     cardLayout.Children.Clear();
+                    shownFriends = UserControl.Friends;
                     foreach (var user in UserControl.Friends)
                     {
                         var card = new FormsUserCard(user);

@@ -99,7 +99,15 @@ namespace SparkApp
                 // Runs off the UI thread because the post blocks; UI updates must go back through
                 // BeginInvokeOnMainThread. The whole shared profile is sent, not just the edited
                 // field.
-                var changeSetting = RestHelper.ConvertJsonToObject<CustomWebRequestObject<bool>>(RestHelper.Post(GlobalProjectSettings.BaseURL, "Account/UpdateSocialMedia", JsonConvert.SerializeObject(UserControl.SocialDetails), UserControl.UserGuid).Content).Object;
+                var changeSetting = false;
+                try
+                {
+                    changeSetting = RestHelper.ConvertJsonToObject<CustomWebRequestObject<bool>>(RestHelper.Post(GlobalProjectSettings.BaseURL, "Account/UpdateSocialMedia", JsonConvert.SerializeObject(UserControl.SocialDetails), UserControl.UserGuid).Content).Object;
+                }
+                catch (Exception)
+                {
+                    // A failed or unreadable reply counts as a refused save below.
+                }
                 if (changeSetting)
                 {
                     Device.BeginInvokeOnMainThread(() =>

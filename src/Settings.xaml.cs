@@ -3,6 +3,7 @@ using Plugin.Media.Abstractions;
 using SparkApp.DataModels;
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -106,7 +107,8 @@ namespace SparkApp
             {
                 var responseString = Modules.RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>((await Modules.RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Account/DeleteAccount", "", Modules.UserControl.UserGuid)).Content);
 
-                if (responseString.Response == "Success")
+                // No reply (the server could not be reached) counts as not deleted.
+                if (responseString?.Response == "Success")
                 {
                     // Gone on the server, so the stored login goes too, as on Logout.
                     ImageButton_Clicked(sender, args);
@@ -139,11 +141,8 @@ namespace SparkApp
                     return;
                 }
 
-                Stream fileStream = _currentPickedImage.GetStream();
-
-                // The factory closes over a single stream opened once, so the preview can read it
-                // only once; showing it again needs a fresh GetStream call.
-                testImage.Source = ImageSource.FromStream(() => fileStream);
+                // The factory opens a fresh stream each time, so the preview can be read again.
+                testImage.Source = ImageSource.FromStream(() => image.GetStream());
 
                 Device.BeginInvokeOnMainThread( async () =>
                 {
@@ -155,16 +154,26 @@ namespace SparkApp
                         {
                             // The upload sends the file by its path, not through the preview
                             // stream, so the picked file must still exist on disk when the user
-                            // answers the prompt.
-                            if (Modules.RestHelper.ConvertJsonToObject<CustomWebRequestObject<Boolean>>(Modules.RestHelper.PostImage(GlobalProjectSettings.BaseURL,"Account/UploadProfilePicture",Modules.UserControl.UserGuid,_currentPickedImage.Path).Content).Object)
+                            // answers the prompt. It runs on a worker thread so the page does not
+                            // freeze while it waits for the server.
+                            try
                             {
-                                //Gelukt
-                                    ToastMessage.Show("Saved ✔️");
+                                if (Modules.RestHelper.ConvertJsonToObject<CustomWebRequestObject<Boolean>>((await Task.Run(() => Modules.RestHelper.PostImage(GlobalProjectSettings.BaseURL,"Account/UploadProfilePicture",Modules.UserControl.UserGuid,_currentPickedImage.Path))).Content).Object)
+                                {
+                                    //Gelukt
+                                        ToastMessage.Show("Saved ✔️");
+                                }
+                                else
+                                {
+                                    // Niet gelukt
+                                        ToastMessage.Show("Error saving ❌");
+                                }
                             }
-                            else
+                            catch (Exception)
                             {
-                                // Niet gelukt
-                                    ToastMessage.Show("Error saving ❌");
+                                // This lambda runs after the outer try has returned, so a failed
+                                // or unreadable reply is caught here.
+                                ToastMessage.Show("Error saving ❌");
                             }
                         }
                     }
@@ -177,8 +186,7 @@ namespace SparkApp
             }
             catch (Exception)
             {
-                // Failures from the picker or the upload call both end up here, so this one
-                // message covers both.
+                // Failures from the picker end up here; the upload has its own catch above.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     Application.Current.MainPage.DisplayAlert("Spark", "Error while picking image from gallery, please try again later.", "OK");
@@ -204,7 +212,7 @@ namespace SparkApp
 
                 var responseString = Modules.RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>((await Modules.RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/RefreshQR", "", Modules.UserControl.UserGuid)).Content);
 
-                if (responseString.Response == "Success")
+                if (responseString?.Response == "Success")
                 {
                     // The QR value is replaced only when the server reply parses as a Guid; any
                     // other text keeps the current code even though the reply said "Success".

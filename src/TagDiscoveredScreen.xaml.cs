@@ -19,12 +19,12 @@ namespace SparkApp
         private string serialNumber { get; set; }
         private bool NFC { get; set; }
 
-        private EventTypes type { get; set; }
+        private EventTypes type { get; set; } = EventTypes.None;
 
         private SparkType sparktype { get; set; }
         /// <summary>
         /// Decides what Accept does. Each Load method sets it after its lookup returns. Before that
-        /// it holds the default member, Spark.
+        /// it holds None, so an early Accept only closes the popup.
         /// </summary>
         private enum EventTypes
         {
@@ -108,6 +108,11 @@ namespace SparkApp
             var response = await RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/CheckTag", jsonRequestObject, UserControl.UserGuid);
             
             var responseObject = RestHelper.ConvertJsonToObject<CustomWebRequestObject<NFCInfoModel>>(response.Content);
+            // No reply: the server error has been shown, and the popup keeps its texts.
+            if (responseObject == null)
+            {
+                return;
+            }
             // Kept because Add, Remove and the NFC spark all send this same object back.
             nfcInfo = responseObject.Object;
             
@@ -154,6 +159,10 @@ namespace SparkApp
 
             var response = await RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/CheckDirect", jsonRequestObject, UserControl.UserGuid);
             var responseObject = RestHelper.ConvertJsonToObject<CustomWebRequestObject<DirectSparkInfoModel>>(response.Content);
+            if (responseObject == null)
+            {
+                return;
+            }
             directModel = responseObject.Object;
 
             if (directModel.GuidIsInDatabase)
@@ -196,6 +205,10 @@ namespace SparkApp
 
             var response = await RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/CheckQR", jsonRequestObject, UserControl.UserGuid);
             var responseObject = RestHelper.ConvertJsonToObject<CustomWebRequestObject<QrInfoModel>>(response.Content);
+            if (responseObject == null)
+            {
+                return;
+            }
             qrInfo = responseObject.Object;
 
             if (qrInfo.GuidIsInDatabase)
@@ -273,13 +286,13 @@ namespace SparkApp
 
             // Replies are matched by exact string, so this spelling must match what the server
             // sends. NFCTags is only extended on "Success", which keeps it in step with the
-            // server.
-            if (responseObject.Response == "Success")
+            // server. No reply at all is a failure too.
+            if (responseObject?.Response == "Success")
             {
                 ToastMessage.Show("Tag successfully added");
                 UserControl.NFCTags.Add(nfcInfo);
             }
-            else if (responseObject.Response == "Limit Exceded")
+            else if (responseObject?.Response == "Limit Exceded")
             {
                 // The 4 in this text is fixed wording; the limit itself comes back as the "Limit
                 // Exceded" reply.
@@ -289,7 +302,7 @@ namespace SparkApp
             {
                 ToastMessage.Show("There was a problem adding the tag, please try again later");
                 LogControl log = new LogControl(true);
-                log.Log(responseObject.Object, "Add tag to user");
+                log.Log(responseObject?.Object, "Add tag to user");
             }
 
         }
@@ -304,7 +317,7 @@ namespace SparkApp
             var response = await RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/DelTag", jsonRequestObject, UserControl.UserGuid);
             var responseObject = RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(response.Content);
 
-            if (responseObject.Response == "Success")
+            if (responseObject?.Response == "Success")
             {
                 ToastMessage.Show("Tag successfully removed");
                 NFCInfoModel delTag = null;
@@ -327,7 +340,7 @@ namespace SparkApp
             {
                 ToastMessage.Show("There was a problem removing the tag, please try again");
                 LogControl Log = new LogControl(true);
-                Log.Log(responseObject.Object, "Delete tag from user");
+                Log.Log(responseObject?.Object, "Delete tag from user");
             }
 
         }
@@ -363,13 +376,13 @@ namespace SparkApp
                     var jsonRequestObject = JsonConvert.SerializeObject(request);
                     var response = await RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/SparkTag", jsonRequestObject, UserControl.UserGuid);
                     responseObject = RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(response.Content);
-                    if (responseObject.Response == "Success")
+                    if (responseObject?.Response == "Success")
                     {
                         // Refreshes the other pages so the new connection shows without a reload.
                         RightPage.InvokeStaticUpdate();
                         LeftPage.UpdateFriends();
                     }
-                    else if (responseObject.Response == "Duplicate")
+                    else if (responseObject?.Response == "Duplicate")
                     {
                         ToastMessage.Show("You have already sparked with this user");
                     }
@@ -377,7 +390,7 @@ namespace SparkApp
                     {
                         await DisplayAlert("Spark", "There was a problem Sparking with this user, please try again later", "OK");
                         LogControl Log = new LogControl(true);
-                        Log.Log(responseObject.Object, "Connect 2 users");
+                        Log.Log(responseObject?.Object, "Connect 2 users");
                     }
                 }
                 else
@@ -392,12 +405,12 @@ namespace SparkApp
                     var jsonRequestObject = JsonConvert.SerializeObject(request);
                     var response = await RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/SparkTag", jsonRequestObject, UserControl.UserGuid);
                     responseObject = RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(response.Content);
-                    if (responseObject.Response == "Success")
+                    if (responseObject?.Response == "Success")
                     {
                         RightPage.InvokeStaticUpdate();
                         LeftPage.UpdateFriends();
                     }
-                    else if (responseObject.Response == "Duplicate")
+                    else if (responseObject?.Response == "Duplicate")
                     {
                         ToastMessage.Show("You have already sparked with this user");
                     }
@@ -405,7 +418,7 @@ namespace SparkApp
                     {
                         await DisplayAlert("Spark", "There was a problem Sparking with this user, please try again later", "OK");
                         LogControl Log = new LogControl(true);
-                        Log.Log(responseObject.Object, "Connect 2 users");
+                        Log.Log(responseObject?.Object, "Connect 2 users");
                     }
                 }
             }
@@ -425,12 +438,12 @@ namespace SparkApp
                 var response = await RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/SparkQR", jsonRequestObject, UserControl.UserGuid);
                 responseObject = RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(response.Content);
 
-                if (responseObject.Response == "Success")
+                if (responseObject?.Response == "Success")
                 {
                     RightPage.InvokeStaticUpdate();
                     LeftPage.UpdateFriends();
                 }
-                else if (responseObject.Response == "Duplicate")
+                else if (responseObject?.Response == "Duplicate")
                 {
                     ToastMessage.Show("You have already sparked with this user");
                 }
@@ -438,10 +451,10 @@ namespace SparkApp
                 {
                     // Shows the server's text before the generic alert, so the user sees the
                     // server's reason.
-                    ToastMessage.Show(responseObject.Object);
+                    ToastMessage.Show(responseObject?.Object);
                     await DisplayAlert("Spark", "There was a problem Sparking with this user, please try again later", "OK");
                     LogControl log = new LogControl(true);
-                    log.Log(responseObject.Object, "Connect 2 users");
+                    log.Log(responseObject?.Object, "Connect 2 users");
                 }
 
             }
@@ -451,12 +464,12 @@ namespace SparkApp
                 var response = await RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/SparkDirect", jsonRequestObject, UserControl.UserGuid);
                 responseObject = RestHelper.ConvertJsonToObject<CustomWebRequestObject<string>>(response.Content);
 
-                if (responseObject.Response == "Success")
+                if (responseObject?.Response == "Success")
                 {
                     RightPage.InvokeStaticUpdate();
                     LeftPage.UpdateFriends();
                 }
-                else if (responseObject.Response == "Duplicate")
+                else if (responseObject?.Response == "Duplicate")
                 {
                     ToastMessage.Show("You have already sparked with this user");
                 }
@@ -464,7 +477,7 @@ namespace SparkApp
                 {
                     await DisplayAlert("Spark", "There was a problem Sparking with this user, please try again later", "OK");
                     LogControl log = new LogControl(true);
-                    log.Log(responseObject.Object, "Connect 2 users");
+                    log.Log(responseObject?.Object, "Connect 2 users");
                 }
             }
         }

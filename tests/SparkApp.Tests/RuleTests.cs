@@ -41,7 +41,8 @@ namespace SparkApp.Tests
         {
             using (var world = new World())
             {
-                var run = world.Run("a", "tap Or sign up\ntap Sign Up\ntype tbFullName Carol C\ntype tbEmail carol@example.org\ntype tbUsername abcd\ntype tbPassword secret1\ntap Sign Up\n");
+                var run = world.Run("a", "tap Or sign up\ntap Sign Up\ntype tbFullName Carol C\ntype tbEmail carol@example.org\ntype tbUsername abcd\ntype tbPassword secret1\ntap Sign Up\n"
+                    + "type tbPassword Ab1\ntap Sign Up\n");
 
                 var all = run.After("tap Sign Up");
                 foreach (var rule in new[] { "Please enter your full name", "Please enter a username longer than 6 characters", "Please enter a valid email",
@@ -54,6 +55,7 @@ namespace SparkApp.Tests
                 Assert.Contains("passwords must contain a number and uppercase letter", some);
                 Assert.DoesNotContain("full name", some);
                 Assert.DoesNotContain("valid email", some);
+                Assert.Contains("Please enter a password longer than 6 characters", run.After("tap Sign Up", 3));
                 Assert.Empty(world.Backend.Users);
             }
         }
@@ -160,6 +162,63 @@ namespace SparkApp.Tests
                 Assert.Contains("alert: Spark: Server error, please try again later", run.After("tap Login"));
                 Assert.Equal(2, world.Calls["Account/GetFriends"]);
                 Assert.Equal(1, world.Calls["Account/GetFriendsConfirmed"]);
+            }
+        }
+
+        [Fact]
+        public void FailedRepliesAreShownInsteadOfLostOrCrashingTheApp()
+        {
+            var bob = "{\"FullName\":\"Bob B\",\"UserGuid\":\"g2\",\"ProfilePicUrl\":\"http://127.0.0.1/bob.png\",\"Socials\":{}}";
+            var replies = new Dictionary<string, Func<int, string>>
+            {
+                ["Account/CreateUser"] = n => n == 1 ? "" : "{\"Response\":\"Success\",\"Object\":\"g1\"}",
+                ["Account/ValidateCredentials"] = n => Account,
+                ["Account/GetFriends"] = n => "{\"Response\":\"Success\",\"ObjectList\":[" + bob + "]}",
+                ["Account/GetFriendsConfirmed"] = n => EmptyList
+            };
+            foreach (var call in new[] { "Account/UpdateSocialMedia", "Spark/ConfirmSpark", "Spark/RemoveSpark", "Spark/CheckTag", "Account/UploadProfilePicture" })
+            {
+                replies[call] = n => "";
+            }
+            using (var world = new World(replies))
+            {
+                var picture = world.Picture("me.png", 30, 40);
+                var run = world.Run("a", "tap Or sign up\ntype tbFullName Carol C\ntype tbEmail carol@example.org\ntype tbUsername carol1\ntype tbPassword Secret1\ntap Sign Up\nyes\n"
+                    + "tap Sign Up\ntap Sign Up\ntap addfriendicon.png\ntap acceptusericon.png\nyes\nyes\ntap declineusericon.png\nyes\nyes\nnfc 04:01\ntap Cancel\nback\n"
+                    + $"tap SettingsIcon.svg\ntap testImage\nphoto {picture}\nyes\n");
+
+                Assert.Contains("alert: Spark: Creating account failed, please try again later.", run.After("tap Sign Up"));
+                Assert.Contains("toast: Error saving social media", run.After("tap Sign Up", 3));
+                Assert.Contains("alert: Spark: Could not confirm friend, try again later.", run.After("yes", 2));
+                Assert.Contains("alert: Spark: Could not remove friend, try again later.", run.After("yes", 4));
+                Assert.Contains("toast: Server error", run.After("nfc 04:01"));
+                Assert.Contains("toast: Error saving", run.After("yes", 6));
+                Assert.Equal(0, run.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void TheSparkListIsRedrawnWhenItsSparksChangeButNotTheirCount()
+        {
+            using (var world = new World())
+            {
+                var alice = world.AddUser("alice1", "Alice A");
+                var bob = world.AddUser("bobby1", "Bob B");
+                var carol = world.AddUser("carol1", "Carol C");
+                var dave = world.AddUser("daveee", "Dave D");
+                world.Backend.Sparks.Add(new SparkServer.Spark { From = bob.Guid, To = alice.Guid, Location = "here" });
+                world.Backend.Sparks.Add(new SparkServer.Spark { From = carol.Guid, To = alice.Guid, Location = "there" });
+
+                var run = world.Run("a", World.Login("alice1") + "tap addfriendicon.png\n", until: "label: Carol C", then: () =>
+                {
+                    lock (world.Backend)
+                    {
+                        world.Backend.Sparks[1] = new SparkServer.Spark { From = dave.Guid, To = alice.Guid, Location = "there" };
+                    }
+                }, more: "pull\n");
+
+                Assert.Contains("label: Dave D", run.After("pull"));
+                Assert.DoesNotContain("Carol C", run.After("pull"));
             }
         }
 
