@@ -47,9 +47,9 @@ namespace SparkApp.CustomObjects
             this.GestureRecognizers.Add(rightswipegesture);
             this.GestureRecognizers.Add(leftswipegesture);
 
-            var tabGesture = new TapGestureRecognizer();
-            tabGesture.Tapped += TapGesture_Tapped;
-            this.GestureRecognizers.Add(tabGesture);
+            var tapGesture = new TapGestureRecognizer();
+            tapGesture.Tapped += TapGesture_Tapped;
+            this.GestureRecognizers.Add(tapGesture);
             
             
             
@@ -139,7 +139,6 @@ namespace SparkApp.CustomObjects
             // The sender is this card, because the recognizer is attached to the card itself. The
             // cast would fail if the recognizer were moved to a child view.
             var geselecteerdeuser = (FormUserAcceptedCard) sender;
-            var geselecteerduserName = geselecteerdeuser._currentUser.FullName;
             // Navigation only works while the card sits inside a page hosted in a NavigationPage.
             Navigation.PushAsync(new SocialView(geselecteerdeuser._currentUser));
         }
@@ -147,7 +146,6 @@ namespace SparkApp.CustomObjects
         private void SwipeGesture_Swiped(object sender, SwipedEventArgs e)
         {
             var geselecteerdeuser = (FormUserAcceptedCard) sender;
-            var geselecteerduserName = geselecteerdeuser._currentUser.FullName;
             switch (e.Direction)
             {
                 case SwipeDirection.Right:
