@@ -97,8 +97,8 @@ namespace SparkApp
             {
                 try
                 {
-                    var responseNfcScan = RestHelper.Post(GlobalProjectSettings.BaseURL, "Account/GetFriends", "", UserControl.UserGuid);
-                    var apiResponse = RestHelper.ConvertJsonToObject<CustomWebRequestObject<UserCardDataModel>>(responseNfcScan.Content);
+                    var response = RestHelper.Post(GlobalProjectSettings.BaseURL, "Account/GetFriends", "", UserControl.UserGuid);
+                    var apiResponse = RestHelper.ConvertJsonToObject<CustomWebRequestObject<UserCardDataModel>>(response.Content);
 
                     if (apiResponse.Response == "Success")
                     {
@@ -139,8 +139,8 @@ namespace SparkApp
             {
                 try
                 {
-                    var responseNfcScan = RestHelper.Post(GlobalProjectSettings.BaseURL, "Account/GetFriendsConfirmed", "", UserControl.UserGuid);
-                    var apiResponse = RestHelper.ConvertJsonToObject<CustomWebRequestObject<UserCardDataModel>>(responseNfcScan.Content);
+                    var response = RestHelper.Post(GlobalProjectSettings.BaseURL, "Account/GetFriendsConfirmed", "", UserControl.UserGuid);
+                    var apiResponse = RestHelper.ConvertJsonToObject<CustomWebRequestObject<UserCardDataModel>>(response.Content);
 
                     if (apiResponse.Response == "Success")
                     {

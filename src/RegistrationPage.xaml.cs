@@ -83,7 +83,7 @@ namespace SparkApp
             var Password = tbPassword.Text;
             var hasNumber = new Regex(@"[0-9]+");
             var hasUpperChar = new Regex(@"[A-Z]+");
-            var hasMinimum8Chars = new Regex(@".{6,}");
+            var hasMinimum6Chars = new Regex(@".{6,}");
 
             // The password needs at least one digit and one uppercase letter; its length has a
             // check of its own below.
@@ -114,7 +114,7 @@ namespace SparkApp
                 CreateAccount = false;
             }
 
-            if (string.IsNullOrEmpty(Password) || !hasMinimum8Chars.IsMatch(Password))
+            if (string.IsNullOrEmpty(Password) || !hasMinimum6Chars.IsMatch(Password))
             {
                 errorString += "\n\rPlease enter a password longer than 6 characters";
                 CreateAccount = false;

@@ -37,8 +37,8 @@ namespace SparkApp
         {
             // Get returns null when no platform implementation is registered, making the next call
             // throw.
-            NFCEnabledChecker nfcAvailableChecker = DependencyService.Get<NFCEnabledChecker>();
-            return nfcAvailableChecker.CheckEnabled();
+            NFCEnabledChecker nfcEnabledChecker = DependencyService.Get<NFCEnabledChecker>();
+            return nfcEnabledChecker.CheckEnabled();
 
         }
     }

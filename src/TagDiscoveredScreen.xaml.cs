@@ -16,7 +16,7 @@ namespace SparkApp
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TagDiscoveredScreen : PopupPage
     {
-        private string serialNumber { get; set; }
+        private string scannedID { get; set; }
         private bool NFC { get; set; }
 
         private EventTypes type { get; set; } = EventTypes.None;
@@ -60,7 +60,7 @@ namespace SparkApp
         public TagDiscoveredScreen(string ScannedID, SparkType sparktype)
         {
             this.sparktype = sparktype;
-            this.serialNumber = ScannedID;
+            this.scannedID = ScannedID;
             InitializeComponent();
         }
 
@@ -74,17 +74,17 @@ namespace SparkApp
             {
                 case SparkType.NFC:
                     // For this one serial no lookup is made, so the labels keep their XAML texts.
-                    if(serialNumber != "01:02:03:04")
+                    if(scannedID != "01:02:03:04")
                     {
-                        LoadNFCDetails(serialNumber);
+                        LoadNFCDetails(scannedID);
                     }
                     
                     break;
                 case SparkType.QR:
-                    LoadQrDetails(serialNumber);
+                    LoadQrDetails(scannedID);
                     break;
                 case SparkType.Direct:
-                    LoadDirectDetails(serialNumber);
+                    LoadDirectDetails(scannedID);
                     break;
                 default:
                     break;
@@ -150,11 +150,11 @@ namespace SparkApp
             }
         }
 
-        private async void LoadDirectDetails(string tagSerial)
+        private async void LoadDirectDetails(string userGuid)
         {
             var jsonRequestObject = JsonConvert.SerializeObject(new DirectSparkInfoModel()
             {
-                DirectUserguid = tagSerial
+                DirectUserguid = userGuid
             });
 
             var response = await RestHelper.PostAsync(GlobalProjectSettings.BaseURL, "Spark/CheckDirect", jsonRequestObject, UserControl.UserGuid);
